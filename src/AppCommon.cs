@@ -1,3 +1,5 @@
+using System;
+using System.Configuration;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.IO.Ports;
@@ -49,6 +51,31 @@ namespace VellaLia
                                                                                          // 二重表示防止用のフラグ (false:画面非表示中,true:画面表示中)
         public static bool vellaLiaSetTimerFmOpenStatus = false;                      // 当アプリの健康Mark値読出し設定画面が閉じようとしているのか
                                                                                          // クローズ中でないのかを確認するためのステータスフラグ
+        public static bool hrjrExeBackGroungRuningFlag = false;                       // 健康Mark値読出し画面の読取処理実行中フラグ
+
+        // 健康Mark値読出し画面を閉じるよう指示されているか
+        public static bool CheckFinishAppProccess(string strReaderName)
+        {
+            return vellaLiaReaderFmCloseFlag;
+        }
+
+        // JSON文字列をURLのパラメータ値1つとして渡せる形に変換する
+        public static string ReplaceCommandLineJsonString(string strJson)
+        {
+            return Uri.EscapeDataString(strJson);
+        }
+
+        // App.config：ランチャーのフォルダ名（空の場合はランチャーを起動しない）
+        public static string GetHRJointConfigAdrsCopyFolderName()
+        {
+            return ConfigurationManager.AppSettings["HRJointConfigAdrsCopyFolderName"] ?? "";
+        }
+
+        // App.config：ランチャーの実行ファイル名（空の場合はランチャーを起動しない）
+        public static string GetBellatraLauncherExeFileName()
+        {
+            return ConfigurationManager.AppSettings["BellatraLauncherExeFileName"] ?? "";
+        }
 
         public enum enVITAL_SIGN_HRJOINT_DEVICE_TYPE
         {

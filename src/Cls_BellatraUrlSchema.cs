@@ -50,6 +50,17 @@ namespace VellaLia
             return true;
         }
 
+        // 読出し画面で確定したバイタルデータ（JSON）をAHIS本体へ送信する
+        public bool execUrlScheme_vital(string strJson)
+        {
+            string strcmdpram = "?cmd=getvital"
+                            + "&callpage=" + AppCommon.bellatraUdpCmdCallPageName
+                            + "&lgcompid=" + AppCommon.bellatraUdpCmdLgCompId
+                            + "&lguserid=" + AppCommon.bellatraUdpCmdLgUserId
+                            + "&json=" + strJson;
+            return SendCmd_UrlPram(AppCommon.bellatraUdpCmdSvrHostUr, strcmdpram);
+        }
+
         // ファイルの存在確認
         public static bool FileExists(string filePath)
         {

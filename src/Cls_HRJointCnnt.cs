@@ -75,6 +75,11 @@ namespace VellaLia
         const string TRANSVI_DN_SWVER = "08"; //ソフトウェアバージョン
         const string TRANSVI_DN_DEVID = "07"; //個体認証番号
 
+        /* 読出し画面で選択する機器の種類 */
+        public const string cnHRJOINT_DEVICE_NAME_VITAL = "バイタル";
+        public const string cnHRJOINT_DEVICE_NAME_HIGHT = "身長";
+        public const string cnHRJOINT_DEVICE_NAME_WEIGHT = "体重";
+
         // Enum ***************************************
         enum enHRJOINT_DEVICE_READING_PROCESS_STATUS
         {
@@ -100,6 +105,8 @@ namespace VellaLia
         string strHrjoMsrsBpLowValue;   // 計測した血圧(低血圧)値 [血圧計]
         string strHrjoMsrsIbgValue;     // 計測した血糖値 [自己血糖計]
         DateTime datHrjoGetTimerDateTime;   // タイマー設定用の時刻処理用（読み取り機側の時刻の日付型）
+        string strHrjoJson = "";        // 読出し画面で選択したデータのJSON
+        Cls_ReadingHrjVitalData clsHrjoReadingVitalData = new Cls_ReadingHrjVitalData(); // 最後に読み取った計測データ
 
         // v v v v ********** 外部参照用 ********** v v v v
         Frm_HrJointReader fmReaderForm; //カード読取デバイスからの制御中のフォームを参照用
@@ -182,6 +189,27 @@ namespace VellaLia
             set { strHrjoMsrsTempValue = value; }
         }
 
+        public string json
+        {
+            get { return strHrjoJson; }
+            set { strHrjoJson = value; }
+        }
+
+        public Cls_ReadingHrjVitalData pmDevReadHrjVitalInfo
+        {
+            get { return clsHrjoReadingVitalData; }
+        }
+
+        public Cls_ReadingHrjVitalData pmDevReadHrjHightInfo
+        {
+            get { return clsHrjoReadingVitalData; }
+        }
+
+        public Cls_ReadingHrjVitalData pmDevReadHrjWeightInfo
+        {
+            get { return clsHrjoReadingVitalData; }
+        }
+
         /// phrase1 カードリーダーの検出
         /// <summary>
         /// R/Wデバイスが認識しているデバイス名の取得
@@ -222,6 +250,16 @@ namespace VellaLia
             }
         }
 
+        /// <summary>
+        /// 読出し画面からの読取開始。機器が応答しなかった場合は false
+        /// </summary>
+        public bool Check_NFC_Diveceinfo(string strPmReaderName)
+        {
+            ReadingHRjoint(strPmReaderName);
+            return intHrjoReadingProcStatus != (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsCNNT_ERROR
+                && intHrjoReadingProcStatus != (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsNOT_DEVICE;
+        }
+
         // phrase1 AHISからHRジョイントへの通信
         /// <summary>
         /// AHISから直接通信が必要なパターンのかざしカード読取処理開始
@@ -239,6 +277,7 @@ namespace VellaLia
             strHrjoMsrsBpHighValue = "";
             strHrjoMsrsBpLowValue = "";
             strHrjoMsrsIbgValue = "";
+            clsHrjoReadingVitalData = new Cls_ReadingHrjVitalData();
 
             // ジョイント側の読取処理中にフラグを付与
             AppCommon.vellaLiaReadingStatusFlag = true;
@@ -913,6 +952,13 @@ namespace VellaLia
                 default:
                     break;
             }
+
+            // 読出し画面用のJSON（URLパラメータと同じ名前と値）
+            clsHrjoReadingVitalData.VitalDataJson = "{\"hrdevtype\":\"" + strmHrPrmHRDevType + "\",\"hrdatetime\":\"" + strmHrPrmDateTime
+                + "\",\"hrtemp\":\"" + strmHrPrmHRTemp + "\",\"hrspo2\":\"" + strmHrPrmHRSpo2 + "\",\"hrbeat\":\"" + strmHrPrmHRBeat
+                + "\",\"hrpi\":\"" + strmHrPrmHRPI + "\",\"hrbph\":\"" + strmHrPrmHRBPHigh + "\",\"hrbpl\":\"" + strmHrPrmHRBPLow
+                + "\",\"hribg\":\"" + strmHrPrmHRIBG + "\"}";
+            clsHrjoReadingVitalData.bVitalDataExist = true;
 
             // コマンドを生成するために必要な情報を取得
             strmHrCmdAccHostUrl = AppCommon.bellatraUdpCmdSvrHostUr;    // AHISから取得

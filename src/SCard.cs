@@ -240,6 +240,13 @@ namespace VellaLia
             this.strReader = strreader;
         }
 
+        // リーダー名を設定して接続する
+        public bool SCardCtrl_ReaderConnect(string strreader)
+        {
+            this.SetReaderName(strreader);
+            return this.Connect(GET_STATE_TIMEOUT);
+        }
+
         /// <summary>
         /// Releases the context opened by Initialize. It does not disconnect a card handle.
         /// </summary>
