@@ -307,6 +307,12 @@ namespace VellaLia
             {
                 AppCommon.vellaLiaReadingStatusFlag = false;
                 AppCommon.vellaLiaReaderFmCloseFlag = true;
+
+                //燈華リーダーフォームを閉じる
+                if (AppCommon.vellaLiaReaderFmOpenStatus == true)
+                {
+                    fmReaderForm.Close();
+                }
             }
             catch (System.IO.IOException)
             {

@@ -149,7 +149,7 @@ namespace VellaLia {
                     AppCommon.hrjrExeBackGroungRuningFlag = false;
                     return;
                 // Covers drsSTART, drsCOMPLETED and drsTARGET_PROFILE_ERROR, and leaves the busy
-                // flag set. The two calls leave the data cleared and Grp_DevSelect shown, with
+                // flag set until the screen closes. The two calls leave the data cleared and Grp_DevSelect shown, with
                 // Start/Cancel visible again and Get/Cancel disabled.
                 default:
                     Patern_DevReadMode();
@@ -337,6 +337,7 @@ namespace VellaLia {
         /// </summary>
         private void Frm_HrJointReader_FormClosed(object sender, FormClosedEventArgs e) {
             AppCommon.vellaLiaReaderFmOpenStatus = false;
+            AppCommon.hrjrExeBackGroungRuningFlag = false;
         }
 
         /// <summary>

@@ -128,7 +128,9 @@ namespace VellaLia {
                 bolManRcvCmdRunTmrStartFlag = false;
 
                 strUpdRcvCmdMsg = this.strManRcvCmdMsgText;
-                clsUpdRcvCmd.cmdLinkUdpClient_Receive(strUpdRcvCmdMsg);
+                // Handled after this tick returns, so the timer goes on ticking while a screen
+                // that the command opens is shown.
+                this.BeginInvoke(new Action(() => clsUpdRcvCmd.cmdLinkUdpClient_Receive(strUpdRcvCmdMsg)));
                 return;
             }
         

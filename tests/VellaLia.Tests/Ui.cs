@@ -74,6 +74,14 @@ namespace VellaLia.Tests {
                     try {
                         await script(main);
                     } finally {
+                        // Exit from inside a dialog's loop would end only that loop.
+                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != main).ToList()) {
+                            form.Close();
+                        }
+                        while (Application.OpenForms.Count > 1) {
+                            await Task.Delay(20);
+                        }
+                        await Task.Delay(50);
                         main.MnuTool_Exit.PerformClick();
                     }
                 }
@@ -105,9 +113,10 @@ namespace VellaLia.Tests {
         }
 
         /// <summary>Points the card reader stand-in at a copy of a device file, with extra lines.</summary>
-        public static void Device(string name, string extra = "") {
+        public static void Device(string name, string extra = "", Func<string, string> edit = null) {
             string path = Path.Combine(Path.GetTempPath(), "hrj-test-" + Guid.NewGuid() + ".dev");
-            File.WriteAllText(path, File.ReadAllText(Path.Combine(devices, name)) + extra);
+            string text = File.ReadAllText(Path.Combine(devices, name));
+            File.WriteAllText(path, (edit == null ? text : edit(text)) + extra);
             Environment.SetEnvironmentVariable("HRJ_STANDIN_DEVICE", path);
         }
 
