@@ -122,8 +122,8 @@ namespace VellaLia {
             // 
             // rdbTermoClntVital
             // 
-            this.rdbTermoClntVital.AutoSize = true;
-            this.rdbTermoClntVital.Location = new Point(190, 27);
+            this.rdbTermoClntVital.Location = new Point(190, 25);
+            this.rdbTermoClntVital.Size = new Size(95, 24);
             this.rdbTermoClntVital.Name = "rdbTermoClntVital";
             this.rdbTermoClntVital.TabIndex = 1;
             this.rdbTermoClntVital.Text = "バイタル";
@@ -131,8 +131,8 @@ namespace VellaLia {
             // 
             // rdbTermoClntHigh
             // 
-            this.rdbTermoClntHigh.AutoSize = true;
-            this.rdbTermoClntHigh.Location = new Point(290, 27);
+            this.rdbTermoClntHigh.Location = new Point(295, 25);
+            this.rdbTermoClntHigh.Size = new Size(75, 24);
             this.rdbTermoClntHigh.Name = "rdbTermoClntHigh";
             this.rdbTermoClntHigh.TabIndex = 2;
             this.rdbTermoClntHigh.Text = "身長";
@@ -140,8 +140,8 @@ namespace VellaLia {
             // 
             // rdbTermoClntWeight
             // 
-            this.rdbTermoClntWeight.AutoSize = true;
-            this.rdbTermoClntWeight.Location = new Point(370, 27);
+            this.rdbTermoClntWeight.Location = new Point(380, 25);
+            this.rdbTermoClntWeight.Size = new Size(75, 24);
             this.rdbTermoClntWeight.Name = "rdbTermoClntWeight";
             this.rdbTermoClntWeight.TabIndex = 3;
             this.rdbTermoClntWeight.Text = "体重";

@@ -109,7 +109,7 @@ namespace VellaLia.Tests {
         }
 
         [Fact]
-        public void Reading_WithoutReader_ReportsNoDevice() {
+        public void CheckNfcDeviceInfo_WithoutReader_ReturnsFalse() {
             Ui.NoReader();
             Ui.Run(() => {
                 var cnnt = new Cls_HRJointCnnt(new SCard());
