@@ -56,6 +56,8 @@ namespace VellaLia {
                 // exception.
                 udpRcvClient.Close();
             }
+            // リソースの開放（NotifyIcon1）
+            NotifyIcon1.Dispose();
 
             Application.Exit();
         }

@@ -41,8 +41,13 @@ namespace VellaLia.Tests {
 
         [Fact]
         public void ExitItem_ClosesTheSocketAndEndsTheLoop() {
-            Ui.RunMain(main => Task.CompletedTask);
+            bool trayIconDisposed = false;
+            Ui.RunMain(main => {
+                main.NotifyIcon1.Disposed += (s, e) => trayIconDisposed = true;
+                return Task.CompletedTask;
+            });
             BindCommandPort();
+            Assert.True(trayIconDisposed, "the tray icon was left to its finalizer");
         }
     }
 }
