@@ -1612,7 +1612,7 @@ namespace VellaLia
             {
                 int inumbyte = int.Parse(strsrc.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
                 int ilen = 0;
-                for (int iMask = 0x80; ; )
+                for (int iMask = 0x80; iMask != 0; )
                 {
                     // Counts one step per bit examined, including the set bit itself, so a header
                     // of 0x20 yields 3.
@@ -1712,8 +1712,8 @@ namespace VellaLia
                             strsrc = strsrc.Substring(2);
                         }
                         break;
-                    // Any other header (first set bit below 0x10) is treated as corrupt and the
-                    // whole result is dropped.
+                    // Any other header (first set bit below 0x10, or none) is treated as corrupt and
+                    // the whole result is dropped.
                     default:
                         {
                             liststr.Clear();
@@ -1851,6 +1851,7 @@ namespace VellaLia
 
             if (!rcvflag)
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 SubRelease(false, FELICA_RETRY_COUNT, out strpollrcv);
                 SubDisconnect();
@@ -1859,6 +1860,7 @@ namespace VellaLia
 
             if (!SubRelease(true, FELICA_RETRY_COUNT, out strpollrcv))
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 strHrjoErrMsgText = "[登録解放]処理でエラーが発生しました";
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 SubDisconnect();
@@ -1867,6 +1869,7 @@ namespace VellaLia
 
             if (!SubDisconnect())
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 strHrjoErrMsgText = "切断処理中にエラーが発生しました";
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 return;
@@ -1881,6 +1884,7 @@ namespace VellaLia
 
             // 読取が取得できあが読取中にステータスをクリアーして完了の合図
             PlaySound_CompletedBeep();
+            AppCommon.vellaLiaReadingStatusFlag = false;
         }
 
         /// <summary>
@@ -2046,6 +2050,7 @@ namespace VellaLia
 
             if (!rcvflag)
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 SubRelease(false, FELICA_RETRY_COUNT, out strpollrcv);
                 SubDisconnect();
@@ -2054,6 +2059,7 @@ namespace VellaLia
 
             if (!SubRelease(true, FELICA_RETRY_COUNT, out strpollrcv))
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 strHrjoErrMsgText = "[登録解放]処理でエラーが発生しました";
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 SubDisconnect();
@@ -2062,6 +2068,7 @@ namespace VellaLia
 
             if (!SubDisconnect())
             {
+                AppCommon.vellaLiaReadingStatusFlag = false;
                 strHrjoErrMsgText = "切断処理中にエラーが発生しました";
                 intHrjoReadingProcStatus = (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR;
                 return;
@@ -2075,6 +2082,7 @@ namespace VellaLia
 
             // 読取が取得できあが読取中にステータスをクリアーして完了の合図
             PlaySound_CompletedBeep();
+            AppCommon.vellaLiaReadingStatusFlag = false;
         }
 
         /// <summary>

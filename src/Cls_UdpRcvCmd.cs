@@ -72,7 +72,7 @@ namespace VellaLia
             strFindCmd = Get_RcvCmdTypeToCmdStr(intRetRcvType);
 
             //REGEXでコマンド文字列を削除して　その他の受信文字列を取得する
-            strCmdRcvStr = Regex.Replace(strRcvStr, strFindCmd, "");
+            strCmdRcvStr = Regex.Replace(strRcvStr, strFindCmd, "", RegexOptions.IgnoreCase);
 
             switch (intRetRcvType)
             {
@@ -197,7 +197,7 @@ namespace VellaLia
             //PHPからの呼び出し時は .aspx 拡張子を除去
             if (strCallPageName.IndexOf(".aspx", System.StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                strCallPageName = strCallPageName.Replace(".aspx", string.Empty);
+                strCallPageName = Regex.Replace(strCallPageName, @"\.aspx", string.Empty, RegexOptions.IgnoreCase);
             }
 
 
@@ -294,6 +294,7 @@ namespace VellaLia
 
                 fmReaderForm = new Frm_HrJointReader();
                 fmReaderForm.ShowDialog();
+                fmReaderForm.Dispose();
 
             }
             catch (System.IO.IOException)
@@ -350,7 +351,7 @@ namespace VellaLia
             //PHPからの呼び出し時は .aspx 拡張子を除去
             if (strCallPageName.IndexOf(".aspx", System.StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                strCallPageName = strCallPageName.Replace(".aspx", string.Empty);
+                strCallPageName = Regex.Replace(strCallPageName, @"\.aspx", string.Empty, RegexOptions.IgnoreCase);
             }
 
 
@@ -379,6 +380,7 @@ namespace VellaLia
 
                 FmSetTimer = new Frm_HrJointSetTimer();
                 FmSetTimer.ShowDialog();
+                FmSetTimer.Dispose();
             }
             catch (System.IO.IOException)
             {

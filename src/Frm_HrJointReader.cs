@@ -136,6 +136,7 @@ namespace VellaLia {
                     AppCommon.hrjrExeBackGroungRuningFlag = false;
                     return;
                 case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR:
+                case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsTARGET_PROFILE_ERROR:
                     // Falls back to a generic text when the connection class gave no message.
                     if (strErrMsg == "") {
                         strErrMsg = "予期しないエラーが発生しました";
@@ -148,12 +149,12 @@ namespace VellaLia {
 
                     AppCommon.hrjrExeBackGroungRuningFlag = false;
                     return;
-                // Covers drsSTART, drsCOMPLETED and drsTARGET_PROFILE_ERROR, and leaves the busy
-                // flag set until the screen closes. The two calls leave the data cleared and Grp_DevSelect shown, with
-                // Start/Cancel visible again and Get/Cancel disabled.
+                // Covers drsSTART and drsCOMPLETED, and leaves the busy flag set until the data is
+                // sent, the selection is cancelled or the screen closes. The two calls leave the data
+                // cleared and Grp_DevSelect shown, with Start/Cancel hidden and Get/Cancel enabled.
                 default:
-                    Patern_DevReadMode();
                     Patern_StopReadMode();
+                    Patern_DevReadMode();
                     break;
             }
         }
@@ -225,6 +226,7 @@ namespace VellaLia {
         private void Cmd_HrjCancel_Click(object sender, EventArgs e) {
             Patern_DevReadMode();
             Patern_StopReadMode();
+            AppCommon.hrjrExeBackGroungRuningFlag = false;
         }
 
         private void Cmd_HrjGetExecute_Click(object sender, EventArgs e) {
@@ -284,7 +286,7 @@ namespace VellaLia {
             }
 
             // BELLATRA プロトコルでバイタルデータを転送
-            if (clsReadingHrjVitalData.bVitalDataExist) {
+            if (jsonReadingResult != "") {
                 if (intReadingDataMode == (int)enVELLALIA_READING_DATTA_MODE.rdmEXECUTE) {
                     // The data is sent only after the user answers Yes. No leaves the form open
                     // with the busy flag still set.

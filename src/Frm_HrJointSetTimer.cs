@@ -127,6 +127,7 @@ namespace VellaLia {
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR:
+                case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsTARGET_PROFILE_ERROR:
                     if (strErrMsg == "") {
                         strErrMsg = "予期しないエラーが発生しました";
                     }
@@ -168,6 +169,7 @@ namespace VellaLia {
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsERROR:
+                case (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsTARGET_PROFILE_ERROR:
                     if (strErrMsg == "") {
                         strErrMsg = "予期しないエラーが発生しました";
                     }

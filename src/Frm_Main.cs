@@ -112,8 +112,8 @@ namespace VellaLia {
             // byteをstringで変換
             string strUdpRcvedStringMsg = System.Text.Encoding.UTF8.GetString(udpByteRcvData);
             // The text is stored before the flag would be seen on the next tick.
-            bolManRcvCmdRunTmrStartFlag = true;
             strManRcvCmdMsgText = strUdpRcvedStringMsg;
+            bolManRcvCmdRunTmrStartFlag = true;
 
             // 次のメッセージを受信
             udp.BeginReceive(new AsyncCallback(ReceiveCallback), udp);

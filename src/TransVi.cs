@@ -317,7 +317,7 @@ namespace VellaLia
                 return "";
             }
             string strdv = strtransvi.Substring(6 * 2);
-            for (int ii = 0; ii < inum; ii ++)
+            for (int ii = 0; ii < inum && strdv.Length >= 4; ii ++)
             {
                 int idvsize = int.Parse(strdv.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
                 if (strdv.Length < (3 + idvsize) * 2)

@@ -37,8 +37,11 @@ namespace VellaLia.Tests {
         [InlineData("ns05.dev", "", "2", "20231129101500", "&hrtemp=&hrspo2=98&hrbeat=72&hrpi=1.5&hrbph=&hrbpl=&hribg=")]
         [InlineData("h55d.dev", "", "3", "20231128074500", "&hrtemp=&hrspo2=&hrbeat=68&hrpi=&hrbph=128&hrbpl=82&hribg=")]
         [InlineData("fits.dev", "", "4", "20231127123000", "&hrtemp=&hrspo2=&hrbeat=&hrpi=&hrbph=&hrbpl=&hribg=112")]
+        // a zero byte after the glucose records: the history ends there
+        [InlineData("fits.dev", "padded", "4", "20231127123000", "&hrtemp=&hrspo2=&hrbeat=&hrpi=&hrbph=&hrbpl=&hribg=112")]
         public void Start_SendsTheNewestMeasurementThroughTheBrowser(string device, string variant, string devType, string measuredAt, string values) {
-            Ui.Device(device, "", text => variant == "unmarked" ? text.Replace(" 00 80", " 00 00") : text);
+            Ui.Device(device, "", text => variant == "unmarked" ? text.Replace(" 00 80", " 00 00")
+                : variant == "padded" ? text.Replace("01 000F 70", "01 0010 70").Replace("2D00 10", "2D00 10 00") : text);
             Ui.RunMain(async main => {
                 var (reader, url) = await Read();
                 AssertUrl(devType, measuredAt, values, url);
@@ -47,7 +50,7 @@ namespace VellaLia.Tests {
         }
 
         [Fact]
-        public void Preview_AndASecondReaderScreen_ReadAgain() {
+        public void Preview_ReadAgain_AndGetSendsTheChosenData() {
             Ui.Device("c215s.dev", "", text => text.Replace(" 00 80", " 00 00"));
             Ui.RunMain(async main => {
                 var (reader, url) = await Read();
@@ -59,22 +62,38 @@ namespace VellaLia.Tests {
 
                 reader.cbo_SelectDeviceInfo.SelectedItem = Cls_HRJointCnnt.cnHRJOINT_DEVICE_NAME_VITAL;
                 reader.rdbTermoClntVital.PerformClick();
-                Assert.Equal("{\"hrdevtype\":\"1\",\"hrdatetime\":\"20231130080000\",\"hrtemp\":\"36.50\",\"hrspo2\":\"\",\"hrbeat\":\"\","
-                    + "\"hrpi\":\"\",\"hrbph\":\"\",\"hrbpl\":\"\",\"hribg\":\"\"}", Connection(reader).json);
+                string json = "{\"hrdevtype\":\"1\",\"hrdatetime\":\"20231130080000\",\"hrtemp\":\"36.50\",\"hrspo2\":\"\",\"hrbeat\":\"\","
+                    + "\"hrpi\":\"\",\"hrbph\":\"\",\"hrbpl\":\"\",\"hribg\":\"\"}";
+                Assert.Equal(json, Connection(reader).json);
 
+                int before = Ui.BrowserUrls().Length;
+                reader.Cmd_HrjCancel.PerformClick();
+                reader.Cmd_HrJointStart.PerformClick();
+                Assert.Equal(url, await Ui.NextUrl(before));
+
+                reader.Cmd_HrjCancel.PerformClick();
                 reader.Cmd_Cancel.PerformClick();
                 await Ui.WaitUntil(() => Ui.Open<Frm_HrJointReader>() == null);
                 var (second, again) = await Read();
                 Assert.Equal(url, again);
-                second.Close();
+
+                // 取込実行, answered Yes, sends the chosen data and closes the screen
+                before = Ui.BrowserUrls().Length;
+                Task yes = Ui.Answer("Yes");
+                second.Cmd_HrjGetExecute.PerformClick();
+                await yes;
+                Assert.Equal("http://localhost/ahis/urlscheme.aspx?cmd=getvital&callpage=vital&lgcompid=C001&lguserid=U001&json="
+                    + Uri.EscapeDataString(json), await Ui.NextUrl(before));
+                Assert.Null(Ui.Open<Frm_HrJointReader>());
             });
         }
 
         [Theory]
-        [InlineData(false, "カードリーダーが接続されていません")]
-        [InlineData(true, "バイタル機器の検出に失敗しました")]
-        public void Start_WithoutReaderOrDevice_ShowsTheError(bool readerPresent, string message) {
-            if (readerPresent) Ui.NoDevice(); else Ui.NoReader();
+        [InlineData(null, "カードリーダーが接続されていません")]
+        [InlineData("", "バイタル機器の検出に失敗しました")]
+        [InlineData("unsupported.dev", "対象外のプロファイル種別です")]
+        public void Start_WithoutReaderOrDevice_ShowsTheError(string device, string message) {
+            Ui.Holding(device);
             Ui.Run(async () => {
                 var reader = new Frm_HrJointReader();
                 reader.Show();

@@ -21,11 +21,13 @@ namespace VellaLia.Tests {
                 await Ui.WaitUntil(() => form.Lbl_DevDateTime.Text != "");
                 Assert.Equal(typeName, form.Lbl_DevTypeName.Text);
                 AssertNear(DateTime.Now.AddSeconds(deviceOffset), form.Lbl_DevDateTime.Text);
+                Assert.False(AppCommon.vellaLiaReadingStatusFlag);
 
                 form.Cmd_SetDateTime.PerformClick();
                 await Ui.WaitUntil(() => form.Lbl_ProcStatusMsg.Text != "");
                 Assert.Equal("時刻の設定が完了しました", form.Lbl_ProcStatusMsg.Text);
                 AssertNear(DateTime.Now, form.Lbl_DevDateTime.Text);
+                Assert.False(AppCommon.vellaLiaReadingStatusFlag);
 
                 form.Cmd_GetDateTime.PerformClick();
                 await Ui.WaitUntil(() => form.Lbl_DevDateTime.Text != "");
@@ -35,10 +37,11 @@ namespace VellaLia.Tests {
         }
 
         [Theory]
-        [InlineData(false, "カードリーダーが接続されていません")]
-        [InlineData(true, "バイタル機器の検出に失敗しました")]
-        public void Get_WithoutReaderOrDevice_ShowsTheError(bool readerPresent, string message) {
-            if (readerPresent) Ui.NoDevice(); else Ui.NoReader();
+        [InlineData(null, "カードリーダーが接続されていません")]
+        [InlineData("", "バイタル機器の検出に失敗しました")]
+        [InlineData("unsupported.dev", "対象外のプロファイル種別です")]
+        public void Get_WithoutReaderOrDevice_ShowsTheError(string device, string message) {
+            Ui.Holding(device);
             Ui.Run(async () => {
                 var form = new Frm_HrJointSetTimer();
                 form.Show();

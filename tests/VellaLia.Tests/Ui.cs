@@ -106,11 +106,20 @@ namespace VellaLia.Tests {
 
         /// <summary>The text of the next message box, which is then closed.</summary>
         public static async Task<string> NextMessage() {
-            Form box = await WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"));
+            Form box = await NextBox();
             string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
             box.Close();
             return text;
         }
+
+        /// <summary>Presses the button of that text on the next message box.</summary>
+        public static async Task Answer(string button) {
+            Form box = await NextBox();
+            box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+        }
+
+        static Task<Form> NextBox() =>
+            WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"));
 
         /// <summary>Points the card reader stand-in at a copy of a device file, with extra lines.</summary>
         public static void Device(string name, string extra = "", Func<string, string> edit = null) {
@@ -123,6 +132,11 @@ namespace VellaLia.Tests {
         public static void NoReader() => Environment.SetEnvironmentVariable("HRJ_STANDIN_DEVICE", null);
 
         public static void NoDevice() => Environment.SetEnvironmentVariable("HRJ_STANDIN_DEVICE", Path.Combine(Path.GetTempPath(), "hrj-test-none.dev"));
+
+        /// <summary>null: no reader; "": a reader that no device answers; else that device file.</summary>
+        public static void Holding(string device) {
+            if (device == null) NoReader(); else if (device == "") NoDevice(); else Device(device);
+        }
 
         public static string[] BrowserUrls() => File.Exists(browserLog) ? File.ReadAllLines(browserLog) : new string[0];
 
