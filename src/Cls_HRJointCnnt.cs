@@ -119,7 +119,7 @@ namespace VellaLia
         Cls_BellatraUrlSchema clsBellatraUrlScheme; //AHIS本体へ呼出し規約
         Cls_UdpRcvCmd clsUpdRcvCmd; //UDPコマンド判定用
 
-        /// phrase1  コンストラクタ
+        /// コンストラクタ
         /// <summary>
         /// カードリーダ接続クラスのインスタンスを生成し、変数などの初期化
         /// </summary>
@@ -131,7 +131,7 @@ namespace VellaLia
             clsUpdRcvCmd = new Cls_UdpRcvCmd();
         }
 
-        /// phrase2 カード読取デバイスから制御する呼出し元のフォーム情報を設定
+        /// カード読取デバイスから制御する呼出し元のフォーム情報を設定
         /// <summary>
         /// フォームに状態を表示するメソッド
         /// </summary>
@@ -210,7 +210,7 @@ namespace VellaLia
             get { return clsHrjoReadingVitalData; }
         }
 
-        /// phrase1 カードリーダーの検出
+        /// カードリーダーの検出
         /// <summary>
         /// R/Wデバイスが認識しているデバイス名の取得
         /// 複数のデバイスが認識していた場合の最初の取得したデバイス名を戻す
@@ -234,7 +234,7 @@ namespace VellaLia
             return strdevname;
         }
 
-        /// phease2 カードリーダーに読込あり
+        /// カードリーダーに読込あり
         /// <summary>
         /// カードリーダデバイス名を設定
         /// </summary>
@@ -260,7 +260,7 @@ namespace VellaLia
                 && intHrjoReadingProcStatus != (int)enHRJOINT_DEVICE_READING_PROCESS_STATUS.drsNOT_DEVICE;
         }
 
-        // phrase1 AHISからHRジョイントへの通信
+        // AHISからHRジョイントへの通信
         /// <summary>
         /// AHISから直接通信が必要なパターンのかざしカード読取処理開始
         /// </summary>
@@ -582,7 +582,7 @@ namespace VellaLia
             return cTransvi.Release(fsuccess, iretry, FELICA_RETRY_INTERVAL, SCARD_TIMER_VALUE, out strrcv);
         }
 
-        // phrase3 機器のデータを取得する前処理(1)
+        // 機器のデータを取得する前処理(1)
         /// <summary>対象プロファイル種別判定
         /// 対象プロファイルはC215S, C217Sのみ
         /// </summary>
@@ -657,7 +657,7 @@ namespace VellaLia
 
         }
 
-        // phrase4 機器のデータを取得する前処理(2)
+        // 機器のデータを取得する前処理(2)
         public bool SubCheckPresent()
         {
             return cSCard.IsPresentCard();
@@ -725,7 +725,7 @@ namespace VellaLia
             return datetimestruct;
         }
 
-        // phrase5 C215S, C217S 体温計の計測結果をAHIS本体へ引き渡す処理
+        // C215S, C217S 体温計の計測結果をAHIS本体へ引き渡す処理
 
         /// <summary> 機器計測データ 体温計
         /// </summary>
@@ -1029,7 +1029,7 @@ namespace VellaLia
 
         }
 
-        // phrase 機器タイプ毎の処理
+        // 機器タイプ毎の処理
         // 機器：体温計
         /// <summary>
         /// 体温計から体温のデータを取得
