@@ -84,7 +84,7 @@ namespace VellaLia
             /// </summary>
             vhdtTHERMOMETER = 1,                            // 体温計
             /// <summary>
-            /// Only the thermometer is handled; the other types are listed but marked unsupported.
+            /// Cls_HRJointCnnt reads all four types and sends the number as hrdevtype.
             /// </summary>
             vhdtPULSE_OXIMETER = 2,                         // パルスオキシメータ(Not Support)
             vhdtBLOOD_PRESSURE_MONITOR = 3,                 // 血圧計(Not Support)

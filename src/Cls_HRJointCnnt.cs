@@ -353,21 +353,20 @@ namespace VellaLia
             // タイプAI/Fの4（情報要求）コマンド
             // 機器別の計測データのデータ部を取得
             bool rcvflag = false;
-            // The device numbers 1 to 4 come from getTargetProfileToHrJointDeviceType and must
-            // stay in step with the cases in evtCompletedHRjoint_GetDataToBELLATRA and
-            // getHrJointDeviceTypeToName.
+            // The device types come from getTargetProfileToHrJointDeviceType, as the values of
+            // AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.
             switch (intHrDevType)
             {
-                case 1:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER:
                     rcvflag = await getDataMostRecentHistory_Themometer();
                     break;
-                case 2:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER:
                     rcvflag = await getDataMostRecentHistory_PulseOximeter();
                     break;
-                case 3:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR:
                     rcvflag = await getDataMostRecentHistory_BloodPressureMonitor(strregistrcv);
                     break;
-                case 4:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER:
                     rcvflag = await getDataMostRecentHistory_SelfGlucoseMeter();
                     break;
                 default:
@@ -617,13 +616,13 @@ namespace VellaLia
                 // 機器番号：1 体温計
                 case PROFILE_TYPE_C215S:
                 case PROFILE_TYPE_C217S:
-                    intPmDevType = 1;
+                    intPmDevType = (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER;
                     break;
 
                 // 機器番号：2 パルスオキシメーター
                 case PROFILE_TYPE_NS05:
                 case PROFILE_TYPE_NS06:
-                    intPmDevType = 2;
+                    intPmDevType = (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER;
                     break;
 
                 // 機器番号：3 血圧計
@@ -632,7 +631,7 @@ namespace VellaLia
                 case PROFILE_TYPE_H700D:
                 case PROFILE_TYPE_W700DZ:
                 case PROFILE_TYPE_P2020DZ:
-                    intPmDevType = 3;
+                    intPmDevType = (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR;
                     break;
 
                 // 機器番号：4 血糖計
@@ -644,7 +643,7 @@ namespace VellaLia
                 case PROFILE_TYPE_FITS_IT:
                 case PROFILE_TYPE_FITVOICE:
                 case PROFILE_TYPE_FITSMILE:
-                    intPmDevType = 4;
+                    intPmDevType = (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER;
                     break;
 
                 // デフォルトは機器なし
@@ -929,23 +928,23 @@ namespace VellaLia
             // still sent, but with empty values.
             switch (intPmHRDevType)
             {
-                case 1: // 体温計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER: // 体温計
                     strmHrPrmHRTemp = strHrjoMsrsTempValue;
                     break;
 
-                case 2: // パルスオキシメーター
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER: // パルスオキシメーター
                     strmHrPrmHRSpo2 = strHrjoMsrsSpo2Value;
                     strmHrPrmHRBeat = strHrjoMsrsBeatValue;
                     strmHrPrmHRPI = strHrjoMsrsPIValue;
                     break;
 
-                case 3: // 血圧計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR: // 血圧計
                     strmHrPrmHRBPHigh = strHrjoMsrsBpHighValue;
                     strmHrPrmHRBPLow = strHrjoMsrsBpLowValue;
                     strmHrPrmHRBeat = strHrjoMsrsBeatValue;
                     break;
 
-                case 4: // 血糖計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER: // 血糖計
                     strmHrPrmHRIBG = strHrjoMsrsIbgValue;
                     break;
 
@@ -1833,16 +1832,16 @@ namespace VellaLia
             var strGetDevTypeName = this.getHrJointDeviceTypeToName(intHrDevType);
             switch (intHrDevType)
             {
-                case 1:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER:
                     rcvflag = await getDataDateTime_Themometer(strregistrcv);
                     break;
-                case 2:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER:
                     rcvflag = await getDataDateTime_PulseOximeter(strregistrcv);
                     break;
-                case 3:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR:
                     rcvflag = await getDataDateTime_BloodPressureMonitor(strregistrcv);
                     break;
-                case 4:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER:
                     rcvflag = await getDataDateTime_SelfGlucoseMeter(strregistrcv);
                     break;
                 default:
@@ -1938,19 +1937,19 @@ namespace VellaLia
             string stDevName = "";
             switch (intPmDevType)
             {
-                case 1: // 体温計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER: // 体温計
                     stDevName = "体温計";
                     break;
 
-                case 2: // パルスオキシメーター
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER: // パルスオキシメーター
                     stDevName = "パルスオキシメーター";
                     break;
 
-                case 3: // 血圧計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR: // 血圧計
                     stDevName = "血圧計";
                     break;
 
-                case 4: // 血糖計
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER: // 血糖計
                     stDevName = "血糖計";
                     break;
 
@@ -2032,16 +2031,16 @@ namespace VellaLia
             var strGetDevTypeName = this.getHrJointDeviceTypeToName(intHrDevType);
             switch (intHrDevType)
             {
-                case 1:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtTHERMOMETER:
                     rcvflag = await setDataDateTime_Themometer(strregistrcv);
                     break;
-                case 2:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtPULSE_OXIMETER:
                     rcvflag = await setDataDateTime_PulseOximeter(strregistrcv);
                     break;
-                case 3:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtBLOOD_PRESSURE_MONITOR:
                     rcvflag = await setDataDateTime_BloodPressureMonitor(strregistrcv);
                     break;
-                case 4:
+                case (int)AppCommon.enVITAL_SIGN_HRJOINT_DEVICE_TYPE.vhdtSELF_BLOOD_GLUCOSE_METER:
                     rcvflag = await setDataDateTime_SelfGlucoseMeter(strregistrcv);
                     break;
                 default:
