@@ -340,9 +340,9 @@ namespace VellaLia
             int idsizeheadlen = 2; // len from PacketHeader2 to DataField including CRC Field
             string strcmd;
             strcmd = iHandleNo.ToString("X2");
-            strcmd += ((uint)(PACKET_HEAD2_TOP | PACKET_HEAD2_END | PACKET_HEAD2_DATA)).ToString("X2");
-            strcmd += (iSeqNo * (int)0x2000 + idsizeheadlen).ToString("X4");
-            strcmd += ((uint)(MSG_HEAD1_REQ | MSG_HEAD1_REGIST)).ToString("X2");
+            strcmd += (PACKET_HEAD2_TOP | PACKET_HEAD2_END | PACKET_HEAD2_DATA).ToString("X2");
+            strcmd += (iSeqNo * 0x2000 + idsizeheadlen).ToString("X4");
+            strcmd += (MSG_HEAD1_REQ | MSG_HEAD1_REGIST).ToString("X2");
             // The packet is built as hex text: handle byte, PacketHeader2, then a 16-bit word
             // holding the sequence number in its top 3 bits and the length in its low 12 bits. For
             // example, sequence 3 and length 2 give 3 * 0x2000 + 2 = 0x6002. The CRC covers
@@ -357,16 +357,16 @@ namespace VellaLia
             int idsizeheadlen = 2; // len from PacketHeader2 to DataField including CRC Field
             string strcmd;
             strcmd = iHandleNo.ToString("X2");
-            strcmd += ((uint)(PACKET_HEAD2_TOP | PACKET_HEAD2_END | PACKET_HEAD2_DATA)).ToString("X2");
-            strcmd += (iSeqNo * (int)0x2000 + idsizeheadlen).ToString("X4");
+            strcmd += (PACKET_HEAD2_TOP | PACKET_HEAD2_END | PACKET_HEAD2_DATA).ToString("X2");
+            strcmd += (iSeqNo * 0x2000 + idsizeheadlen).ToString("X4");
             if (fsuccess)
             {
-                strcmd += ((uint)(MSG_HEAD1_REQ | MSG_HEAD1_RELEASE_OK)).ToString("X2");
+                strcmd += (MSG_HEAD1_REQ | MSG_HEAD1_RELEASE_OK).ToString("X2");
                 strcmd += "00"; // version
             }
             else
             {
-                strcmd += ((uint)(MSG_HEAD1_REQ | MSG_HEAD1_RELEASE_NG)).ToString("X2");
+                strcmd += (MSG_HEAD1_REQ | MSG_HEAD1_RELEASE_NG).ToString("X2");
                 strcmd += "00"; // version
             }
 
@@ -389,8 +389,8 @@ namespace VellaLia
 
             string strcmd = iHandleNo.ToString("X2");
             strcmd += strorg.Substring(2, 2);
-            long ilenhead = (long)int.Parse(strorg.Substring(5, 3), System.Globalization.NumberStyles.HexNumber);
-            strcmd += (iSeqNo * (int)0x2000 + (ilenhead & 0xfff)).ToString("X4");
+            long ilenhead = int.Parse(strorg.Substring(5, 3), System.Globalization.NumberStyles.HexNumber);
+            strcmd += (iSeqNo * 0x2000 + (ilenhead & 0xfff)).ToString("X4");
             strcmd += strorg.Substring(8);
             strcmd += GetCrc16(strcmd);
             return strcmd;
@@ -398,8 +398,8 @@ namespace VellaLia
         private string GetACKCMD()
         {
             string strcmd = iHandleNo.ToString("X2");
-            strcmd += ((uint)(PACKET_HEAD2_TOP | PACKET_HEAD2_END)).ToString("X2");
-            strcmd += (iSeqNo * (int)(0x2000) + 2).ToString("X4");
+            strcmd += (PACKET_HEAD2_TOP | PACKET_HEAD2_END).ToString("X2");
+            strcmd += (iSeqNo * 0x2000 + 2).ToString("X4");
             strcmd += RFIELD1_ACK.ToString("X2");
             strcmd += "00"; // version
             strcmd += GetCrc16(strcmd);
@@ -495,7 +495,7 @@ namespace VellaLia
                     iCrc <<= 1;
                     if (fc15 ^ fbit)
                     {
-                        iCrc ^= unchecked((int)POLYNOMIAL);
+                        iCrc ^= (int)POLYNOMIAL;
                     }
                 }
             }
