@@ -311,7 +311,6 @@ namespace VellaLia
             fmReaderForm.Lbl_StatusMsg.Text = "読み取り中です...";
 
             cFelica.IDm = strpollrcv;
-            string strproftype;
             if (cFelica.IDm.Length <= 0)
             {
                 AppCommon.vellaLiaReadingStatusFlag = false;
@@ -1068,7 +1067,6 @@ namespace VellaLia
             // Both clocks are encoded with the same EncodeTime, so their difference can be applied
             // to the record times.
             List<string> liststr = CalcHistory_Thermometer(liststrrcv, cTransvi.EncodeTime(dtdev), cTransvi.EncodeTime(dtpc));
-            int ihistcnt = liststr.Count();
 
             // 読取処理中にステータスを残している状態なのでクリアーする
             fmReaderForm.Lbl_StatusMsg.Text = "";
@@ -1106,7 +1104,6 @@ namespace VellaLia
             }
 
             List<string> liststr = CalcHistory_PulseOximeter(liststrrcv, cTransvi.EncodeTime(dtdev), cTransvi.EncodeTime(dtpc));
-            int ihistcnt = liststr.Count();
             return true;
         }
 
@@ -1340,7 +1337,6 @@ namespace VellaLia
 
             List<string> liststr = CalcHistory_BloodPressureMonitor(liststrrcv, cTransvi.EncodeTime(dtdev), cTransvi.EncodeTime(dtpc), ivalidcnt, strproftype);
 
-            int ihistcnt = liststr.Count();
             return true;
         }
 
@@ -1567,7 +1563,6 @@ namespace VellaLia
                 return false;
             }
             List<string> liststr = CalcHistory_SelfGlucoseMeter(liststrrcv);
-            int ihistcnt = liststr.Count();
             return true;
         }
 
@@ -1791,7 +1786,6 @@ namespace VellaLia
             }
 
             cFelica.IDm = strpollrcv;
-            string strproftype;
             if (cFelica.IDm.Length <= 0)
             {
                 AppCommon.vellaLiaReadingStatusFlag = false;
@@ -1990,7 +1984,6 @@ namespace VellaLia
             }
 
             cFelica.IDm = strpollrcv;
-            string strproftype;
             if (cFelica.IDm.Length <= 0)
             {
                 AppCommon.vellaLiaReadingStatusFlag = false;

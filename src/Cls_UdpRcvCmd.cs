@@ -340,7 +340,6 @@ namespace VellaLia
             //詳細情報
             strLgCompId = Get_SetParamStr("lgcompid", strRcvStr);
             string strLgUserId = Get_SetParamStr("lguserid", strRcvStr);
-            Get_SetParamStr("modeflag", strRcvStr);
 
             //燈華リーダーフォームを閉じる
             if (AppCommon.vellaLiaReaderFmOpenStatus == true)

@@ -33,7 +33,6 @@ namespace VellaLia {
 
         private bool bolHrjrDeviceDetectedFlag;
         private string strHrjrCardReaderName = "";
-        private string jsonReadingResult = "";
 
         private SCard cSCard;
 
@@ -237,7 +236,7 @@ namespace VellaLia {
         }
 
         private void GetHrJointData(string strGetExecuteHrDevType, int intReadingDataMode) {
-            DialogResult result = 0;
+            DialogResult result = DialogResult.None;
             string jsonReadingResult = "";
 
             // The combo text must equal one of the cnHRJOINT_DEVICE_NAME constants. Any other text

@@ -26,7 +26,6 @@ namespace VellaLia {
         // アプリケーション名、メインフォームのタイトルに使用
         private const string cnMYFM_TITLE_NAME = "[AHISテルモHRジョイント連携]（機器時刻設定）";
 
-        private bool bolHrjrDeviceDetectedFlag;
         private string strHrjrCardReaderName = "";
 
         private SCard cSCard;
