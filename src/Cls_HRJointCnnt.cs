@@ -117,7 +117,7 @@ namespace VellaLia
         TransVi cTransvi; //Type-AアプリI/F機能サポートクラス
         Felica cFelica; //Felicaカード読取機能サポートクラス
         Cls_BellatraUrlSchema clsBellatraUrlScheme; //AHIS本体へ呼出し規約
-        Cls_UdpRcvCmd clsUpdRcvCmd; //UDPコマンド判定用
+        Cls_UdpRcvCmd clsUdpRcvCmd; //UDPコマンド判定用
 
         /// コンストラクタ
         /// <summary>
@@ -128,7 +128,7 @@ namespace VellaLia
         {
             cSCard = cscard;
             clsBellatraUrlScheme = new Cls_BellatraUrlSchema();
-            clsUpdRcvCmd = new Cls_UdpRcvCmd();
+            clsUdpRcvCmd = new Cls_UdpRcvCmd();
         }
 
         /// カード読取デバイスから制御する呼出し元のフォーム情報を設定

@@ -23,7 +23,7 @@ namespace VellaLia {
         private string strManRcvCmdMsgText = "";
         private UdpClient udpRcvClient;
 
-        private Cls_UdpRcvCmd clsUpdRcvCmd;
+        private Cls_UdpRcvCmd clsUdpRcvCmd;
         private Cls_UpdatePatch clsUpdPatch;
 
         private System.ComponentModel.IContainer components;
@@ -41,7 +41,7 @@ namespace VellaLia {
         public Frm_Main() {
             InitializeComponent();
 
-            clsUpdRcvCmd = new Cls_UdpRcvCmd();
+            clsUdpRcvCmd = new Cls_UdpRcvCmd();
             clsUpdPatch = new Cls_UpdatePatch();
         }
 
@@ -124,15 +124,15 @@ namespace VellaLia {
         /// handling so each message runs once.
         /// </summary>
         private void Tmr_UdpCmd_Tick(object sender, EventArgs e) {
-            string strUpdRcvCmdMsg = "";
+            string strUdpRcvCmdMsg = "";
 
             if (bolManRcvCmdRunTmrStartFlag) {
                 bolManRcvCmdRunTmrStartFlag = false;
 
-                strUpdRcvCmdMsg = this.strManRcvCmdMsgText;
+                strUdpRcvCmdMsg = this.strManRcvCmdMsgText;
                 // Handled after this tick returns, so the timer goes on ticking while a screen
                 // that the command opens is shown.
-                this.BeginInvoke(new Action(() => clsUpdRcvCmd.cmdLinkUdpClient_Receive(strUpdRcvCmdMsg)));
+                this.BeginInvoke(new Action(() => clsUdpRcvCmd.cmdLinkUdpClient_Receive(strUdpRcvCmdMsg)));
                 return;
             }
         
@@ -157,7 +157,7 @@ namespace VellaLia {
 
             // 起動中の独自画面のクローズ
             if (AppCommon.vellaLiaReaderFmOpenStatus) {
-                clsUpdRcvCmd.CloseDialog_HRJointReader();
+                clsUdpRcvCmd.CloseDialog_HRJointReader();
             }
 
             // 更新プログラムの確認
