@@ -40,8 +40,8 @@ namespace VellaLia
         /// </summary>
         public static bool vellaLiaReadedHrDataFlag = false;                          // 当アプリの健康Mark値読出し完了状態を示すフラグ（状態終了）
         /// <summary>
-        /// Despite the name, true means the reading screen is shown; check it before opening
-        /// another instance.
+        /// True once the reading screen has been told to close; its Load clears it, and its Shown
+        /// closes it when still set.
         /// </summary>
         public static bool vellaLiaReaderFmCloseFlag = false;                         // 当アプリの健康Mark値読出し画面の複数起動防止のための
                                                                                          // 二重表示防止用のフラグ (false:画面非表示中,true:画面表示中)
